@@ -1,0 +1,68 @@
+using UnityEngine;
+using System;
+using System.Diagnostics;
+
+public static class ZBle_Utility
+{
+    /// <summary>
+    /// Folder under the data path that holds the executable.
+    /// </summary>
+    private const string ZBLE_PATH = "ZBletool";
+    /// <summary>
+    /// Also the process name that IsZBleRunning matches, without the .exe extension.
+    /// </summary>
+    private const string ZBLE_NAME = "zbletool";
+
+    public static Process LaunchZBle(bool isBackground)
+    {
+        // Builds <dataPath>\ZBletool\zbletool.exe with Windows separators.
+        string path = Application.dataPath + "\\";
+        path += string.Format("{0}\\{1}.exe", ZBLE_PATH, ZBLE_NAME);
+
+        ProcessStartInfo psi = new ProcessStartInfo();
+        psi.UseShellExecute = true;
+        psi.FileName = path;
+
+        if (isBackground)
+        {
+            psi.WindowStyle = ProcessWindowStyle.Hidden;
+        }
+        else
+        {
+            psi.WindowStyle = ProcessWindowStyle.Normal;
+        }
+
+        // Any start failure is swallowed, so callers must handle a null result.
+        try
+        {
+            return Process.Start(psi);
+        }
+        catch (Exception)
+        {
+        }
+
+        return null;
+    }
+
+    public static void KillZBle()
+    {
+    }
+
+    public static bool IsZBleRunning()
+    {
+        // Counts any live process with this name, including ones this app did not start.
+        Process[] processList = Process.GetProcessesByName(ZBLE_NAME);
+
+        int activeProcessCount = 0;
+
+        foreach (Process process in processList)
+        {
+            if (!process.HasExited)
+            {
+                activeProcessCount++;
+            }
+        }
+
+        return activeProcessCount > 0;
+    }
+}
