@@ -63,7 +63,7 @@ public class NamedPipeClient
     }
 
 
-    private class StreamString
+    public class StreamString
     {
         private Stream ioStream;
         private UnicodeEncoding streamEncoding;

@@ -85,6 +85,20 @@ namespace Nortefen
       }
     }
 
+    /// <summary>
+    /// Undoes RegisterListener: the connection handler, the value handlers and the forwarded event.
+    /// </summary>
+    public void UnRegisterListener()
+    {
+      BluetoothLeDevice.ConnectionStatusChanged -= _onConnectionStatusChanged;
+      Event_CharacteristicChanged = null;
+
+      foreach (var ele in RegisteredCharByCharId)
+      {
+        ele.Value.ValueChanged -= OnCharacteristicValueChanged;
+      }
+    }
+
     public async Task<bool> Connect()
     {
       if (!await SyncDevice())
