@@ -27,9 +27,26 @@ public class DataQueueByDevice<T>
         dataQueueByDevice = new Dictionary<string, Queue<T>>();
     }
 
+    /// <summary>
+    /// Keeps at most QUEUE_MAX items per device, dropping the oldest, and at most DEVICE_AMOUNT_MAX
+    /// devices; data for a device past that limit is dropped.
+    /// </summary>
     public void Enqueue(string deviceName, T data)
     {
-        
+        lock (locker)
+        {
+            Queue<T> queue;
+            if (!dataQueueByDevice.TryGetValue(deviceName, out queue))
+            {
+                if (dataQueueByDevice.Count >= DEVICE_AMOUNT_MAX)
+                    return;
+                queue = new Queue<T>();
+                dataQueueByDevice.Add(deviceName, queue);
+            }
+            if (queue.Count >= QUEUE_MAX)
+                queue.Dequeue();
+            queue.Enqueue(data);
+        }
     }
 
     public bool TryDequeue(string deviceName, out T data)
@@ -48,11 +65,18 @@ public class DataQueueByDevice<T>
         }
     }
 
+    /// <summary>
+    /// As TryDequeue, and count is how many items of that device remain.
+    /// </summary>
     public bool TryDequeue(string deviceName, out T data, out int count)
     {
-        data = default(T);
-        count = 0;
-        return false;
+        lock (locker)
+        {
+            bool dequeued = TryDequeue(deviceName, out data);
+            Queue<T> queue;
+            count = dataQueueByDevice.TryGetValue(deviceName, out queue) ? queue.Count : 0;
+            return dequeued;
+        }
     }
 
 }

@@ -84,7 +84,7 @@ public class FetchDeviceInfoController : IController
 
     private BulbState BulbStatusConvert(double battery, DeviceInfo.ConnectStatus status)
     {
-        if (status == DeviceInfo.ConnectStatus.disconnected)
+        if (status == DeviceInfo.ConnectStatus.disconnect)
         {
             return BulbState.Disconnected;
         }

@@ -216,9 +216,11 @@ public class SensorHandler_new : IDisposable
         // characteristic the battery read command is written to.
         rotationParser = new RotationDataParser(CHARACTOR_ROTATION_VECTOR, DeviceIdByName);
         batteryParser = new BatteryParser(CHARACTER_CONTROL_POINT, DeviceInfoById);
+        rawDataParser = new Raw6DOFDataParser(CHARACTOR_RAW_6DOF_DATA, DeviceIdByName);
         // ParseData hands every package to every parser in this order.
         parsers.Add(rotationParser);
         parsers.Add(batteryParser);
+        parsers.Add(rawDataParser);
     }
 
 

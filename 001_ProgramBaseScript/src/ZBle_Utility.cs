@@ -46,6 +46,13 @@ public static class ZBle_Utility
 
     public static void KillZBle()
     {
+        foreach (Process process in Process.GetProcessesByName(ZBLE_NAME))
+        {
+            if (!process.HasExited)
+            {
+                process.Kill();
+            }
+        }
     }
 
     public static bool IsZBleRunning()

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class HumanBodyView : MonoBehaviour
+{
+    public Animator animator;
+    public GameObject HumanModel;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class OverlayView : MonoBehaviour
+{
+    public CalibrationView CalibrationView;
+}
