@@ -13,7 +13,15 @@ namespace UnityEngine
 {
     public class Object
     {
+        internal bool destroyed;
+
         public virtual string name { get; set; }
+
+        /// <summary>As in Unity, a destroyed object equals null.</summary>
+        public static bool operator ==(Object x, Object y) => ReferenceEquals(x, null) || x.destroyed ? ReferenceEquals(y, null) || y.destroyed : ReferenceEquals(x, y);
+        public static bool operator !=(Object x, Object y) => !(x == y);
+        public override bool Equals(object other) => ReferenceEquals(this, other);
+        public override int GetHashCode() => base.GetHashCode();
 
         public static void Destroy(Object obj)
         {
@@ -190,6 +198,9 @@ namespace UnityEngine
                 child.gameObject.Destroy();
             transform.parent = null;
             all.Remove(this);
+            destroyed = true;
+            foreach (var component in components)
+                component.destroyed = true;
         }
 
         internal string path => transform.parent == null ? name : transform.parent.gameObject.path + "/" + name;
@@ -417,7 +428,7 @@ namespace UnityEngine
     {
         private static readonly List<Camera> cameras = new List<Camera>();
         public Camera() { cameras.Add(this); }
-        public static Camera main => cameras.FirstOrDefault(c => c.gameObject != null && GameObject.all.Contains(c.gameObject));
+        public static Camera main => cameras.FirstOrDefault(c => c != null);
         public float fieldOfView { get; set; } = 60f;
     }
 
