@@ -93,8 +93,8 @@ namespace UnityEngine
 
         private static float Degrees(double radians)
         {
-            double d = radians * 180.0 / Math.PI;
-            return (float)(d < 0 ? d + 360.0 : d);
+            float d = (float)(radians * 180.0 / Math.PI + (radians < 0 ? 360.0 : 0.0));
+            return d >= 360f ? 0f : d;
         }
 
         public override string ToString() => string.Format("({0:F3}, {1:F3}, {2:F3}, {3:F3})", x, y, z, w);
