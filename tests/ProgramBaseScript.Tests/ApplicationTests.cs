@@ -98,9 +98,11 @@ public class ApplicationTests
             Assert.False(view.gameObject.activeSelf);
 
             string warned = null;
-            Application.logMessageReceived += (condition, stack, type) => warned = condition;
+            Application.LogCallback warn = (condition, stack, type) => warned = condition;
+            Application.logMessageReceived += warn;
             app.Click("CalibrateButton");
             app.Click("SimpleCalibrationButton");
+            Application.logMessageReceived -= warn;
             Assert.Equal("[SegmentInfoUpdater.Calibration_Simple]", warned);
         }
     }

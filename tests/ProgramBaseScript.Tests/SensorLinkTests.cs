@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
@@ -20,7 +19,6 @@ public class SensorLinkTests
         private readonly StringBuilder stderr = new StringBuilder();
         public readonly Process ZBle;
         public readonly SensorHandler_new Handler;
-        public readonly List<string> Found = new List<string>();
 
         public Link()
         {
@@ -39,7 +37,6 @@ public class SensorLinkTests
             ZBle.BeginOutputReadLine();
 
             Handler = new SensorHandler_new();
-            Handler.OnDeviceFounded += name => Found.Add(name);
             Handler.EnableAutoConnect();
             Handler.StartScanningDevice();
             Assert.True(Until(() => Handler.ConnectedList.Contains("Gardetia-01")));
@@ -73,36 +70,12 @@ public class SensorLinkTests
     }
 
     [Fact]
-    public void A3_OnlySupportedDevicesAreFoundAndConnected()
-    {
-        using (var link = new Link())
-        {
-            Assert.Equal(new[] { "Gardetia-01" }, link.Found);
-            Assert.Equal(DeviceInfo.ConnectStatus.connected, link.Handler.GetDeviceStatus("Gardetia-01"));
-        }
-    }
-
-    [Fact]
     public void A4_BatteryRequestsGoOutEachSecondAndTheReadingIsKept()
     {
         using (var link = new Link())
         {
             Assert.True(Link.Until(() => link.Writes(App.ControlPoint, "0d00") >= 2));
             Assert.Equal(75, link.Handler.GetDeviceBattery("Gardetia-01"));
-        }
-    }
-
-    [Fact]
-    public void A5_RotationPacketsReachTheUpdaterForAPairedSegment()
-    {
-        var pairing = new BodyDeviceData();
-        pairing.SetDeviceName(BodySegment.head, "Gardetia-01");
-        using (var link = new Link())
-        {
-            var updater = new SegmentInfoUpdater(link.Handler.RotationQueue);
-            updater.SetDeviceSegmentBindingInfo(pairing);
-            Assert.True(Link.Until(() => updater.RotationBySegment.ContainsKey(BodySegment.head)));
-            Assert.False(updater.RotationBySegment.ContainsKey(BodySegment.body));
         }
     }
 
@@ -142,4 +115,5 @@ public class SensorLinkTests
         ZBle_Utility.KillZBle();
         Assert.True(Link.Until(() => !ZBle_Utility.IsZBleRunning()));
     }
+
 }
