@@ -13,11 +13,14 @@ public static class ZBle_Utility
     /// </summary>
     private const string ZBLE_NAME = "zbletool";
 
+    /// <summary>
+    /// Where LaunchZBle looks for the executable: <dataPath>\ZBletool\zbletool.exe with Windows separators.
+    /// </summary>
+    public static string ZBlePath => Application.dataPath + "\\" + string.Format("{0}\\{1}.exe", ZBLE_PATH, ZBLE_NAME);
+
     public static Process LaunchZBle(bool isBackground)
     {
-        // Builds <dataPath>\ZBletool\zbletool.exe with Windows separators.
-        string path = Application.dataPath + "\\";
-        path += string.Format("{0}\\{1}.exe", ZBLE_PATH, ZBLE_NAME);
+        string path = ZBlePath;
 
         ProcessStartInfo psi = new ProcessStartInfo();
         psi.UseShellExecute = true;

@@ -116,4 +116,41 @@ public class SensorLinkTests
         Assert.True(Link.Until(() => !ZBle_Utility.IsZBleRunning()));
     }
 
+    [Fact]
+    public void A17_WithoutZBleTheErrorNamesItsPathAndCommandsFailAtOnce()
+    {
+        string folder = Path.Combine(Application.dataPath, "ZBletool"), error = null;
+        Application.LogCallback log = (condition, stack, type) => error = error ?? condition;
+        Directory.Move(folder, folder + "-away");
+        Application.logMessageReceived += log;
+        try
+        {
+            var watch = Stopwatch.StartNew();
+            using (var handler = new SensorHandler_new())
+            {
+                handler.StartScanningDevice();
+                Assert.False(handler.IsBluetoothScanning);
+            }
+            Assert.True(watch.ElapsedMilliseconds < 5000);
+            Assert.EndsWith("could not be started from " + Application.dataPath + "\\ZBletool\\zbletool.exe", error);
+        }
+        finally
+        {
+            Application.logMessageReceived -= log;
+            Directory.Move(folder + "-away", folder);
+        }
+    }
+
+    [Fact]
+    public void A17_AfterZBleHasGoneCommandsFailInsteadOfThrowing()
+    {
+        using (var link = new Link())
+        {
+            link.ZBle.Kill();
+            link.ZBle.WaitForExit();
+            link.Handler.PowerOff("Gardetia-01");
+            link.Handler.StartScanningDevice();
+            Assert.False(link.Handler.IsBluetoothScanning);
+        }
+    }
 }

@@ -36,6 +36,8 @@ namespace Bluetooth.Drivers
         private ManualResetEvent _linked = new ManualResetEvent(false);
         private object _lockForSend = new object();
         private bool _isScanning;
+        // Set when zbletool could not be started or has gone; commands then fail at once.
+        private volatile bool _isZBleGone;
 
         // DeviceID : set when that device's "connected" arrives
         private Dictionary<string, ManualResetEvent> _connectingById = new Dictionary<string, ManualResetEvent>();
@@ -45,9 +47,10 @@ namespace Bluetooth.Drivers
             _deviceIdByName = deviceIdByName;
             new Thread(ReadLoop) { IsBackground = true }.Start();
 
-            if (!ZBle_Utility.IsZBleRunning())
+            if (!ZBle_Utility.IsZBleRunning() && ZBle_Utility.LaunchZBle(true) == null)
             {
-                ZBle_Utility.LaunchZBle(true);
+                UnityEngine.Debug.LogError($"[ZBleAccesor] zbletool could not be started from {ZBle_Utility.ZBlePath}");
+                _isZBleGone = true;
             }
         }
 
@@ -119,16 +122,25 @@ namespace Bluetooth.Drivers
         }
 
         /// <summary>
-        /// Waits until zbletool has connected; false when it does not in time.
+        /// Waits until zbletool has connected; false when it does not in time, or when zbletool
+        /// could not be started or has gone.
         /// </summary>
         private bool Send(CommandBuilder command)
         {
-            if (!_linked.WaitOne(TIMEOUT))
+            if (_isZBleGone || !_linked.WaitOne(TIMEOUT))
                 return false;
 
-            lock (_lockForSend)
+            try
             {
-                _writer.WriteString(command.Get());
+                lock (_lockForSend)
+                {
+                    _writer.WriteString(command.Get());
+                }
+            }
+            catch (IOException)
+            {
+                _isZBleGone = true;
+                return false;
             }
             return true;
         }
