@@ -174,8 +174,9 @@ public class BodyConfigController : IController
     private void LoadCustomBodyConfig()
     {
         string filePath = Application.streamingAssetsPath + JSON_FILE_NAME;
-        // ReadAllText throws if the file is absent; an empty or "null" JSON document yields null
-        // and returns early.
+        // No file means no custom preset was saved yet; an empty or "null" JSON document yields
+        // null and returns early too.
+        if (!File.Exists(filePath)) return;
         BodySizeConfig[] configs = JsonConvert.DeserializeObject<BodySizeConfig[]>(File.ReadAllText(filePath));
         if (configs == null || configs.Length == 0) return;
 

@@ -14,6 +14,7 @@ public class CalibrationController : IController
     private CalibrationView view;
     private ModelsManager models;
     private Coroutine calibrateCoroutine;
+    private Coroutine countDownCoroutine;
 
     // constant
     private const int COUNT_DOWN_SEC = 3;
@@ -75,8 +76,9 @@ public class CalibrationController : IController
 
     private void SetFinalize()
     {
-        // Stopping the running collect coroutine keeps a closed view from calibrating and
-        // advancing state later.
+        // Stopping the running countdown and collect coroutines keeps a closed view from
+        // calibrating and advancing state later.
+        if (countDownCoroutine != null) { view.StopCoroutine(countDownCoroutine); }
         if (calibrateCoroutine != null) { view.StopCoroutine(calibrateCoroutine); }
         IsCalibrating = false;
     }
@@ -173,7 +175,7 @@ public class CalibrationController : IController
 
     private void StartCountDown()
     {
-        view.StartCoroutine(CountDown());
+        countDownCoroutine = view.StartCoroutine(CountDown());
     }
 
     /// <summary>

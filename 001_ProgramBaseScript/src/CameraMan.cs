@@ -32,6 +32,13 @@ public class CameraMan : MonoBehaviour
         _isUpdate = isOpen;
     }
 
+    void Start()
+    {
+        // Rotation continues from the starting angles rather than snapping to zero.
+        yaw = transform.eulerAngles.y;
+        pitch = transform.eulerAngles.x;
+    }
+
     void Update()
     {
         if(!_isUpdate)
@@ -44,6 +51,13 @@ public class CameraMan : MonoBehaviour
         if(Input.GetMouseButtonDown(0) || Input.GetMouseButtonDown(1))
         {
             lastDragPosition = Input.mousePosition;
+        }
+
+        // The camera moves only while the pointer is over castingArea, not over a UI panel.
+        UpdateCameraStatus();
+        if (currentStatus == CameraStatus.idle)
+        {
+            return;
         }
 
         // Left button wins over right. Scroll zooms only when neither button is held.

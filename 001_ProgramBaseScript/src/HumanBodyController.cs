@@ -10,6 +10,7 @@ public class HumanBodyController : IController
     public const string KeyUpdate = "KeyUpdateHumanBodyController";
     private HumanBodyView view;
     private ModelsManager models;
+    private Coroutine updateCoroutine;
 
     List<Quaternion> _QForBodySegmentList;
     List<BodySegment> _bodySegmentTypeList;
@@ -53,13 +54,12 @@ public class HumanBodyController : IController
 
     public override void Enable()
     {
-        Program_BaseScript.Singleton.Helper.StartCoroutine(UpdateSegment());
+        updateCoroutine = Program_BaseScript.Singleton.Helper.StartCoroutine(UpdateSegment());
     }
 
     public override void Disable()
     {
-        // StopCoroutine is given a new iterator, not the one started in Enable.
-        Program_BaseScript.Singleton.Helper.StopCoroutine(UpdateSegment());
+        Program_BaseScript.Singleton.Helper.StopCoroutine(updateCoroutine);
     }
 
     private System.Collections.IEnumerator UpdateSegment()

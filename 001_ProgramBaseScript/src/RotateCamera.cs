@@ -13,6 +13,9 @@ public class RotateCamera : MonoBehaviour
     private float pitch;          //设置垂直方向的旋转角度
     void Start()
     { 
+        // Rotation continues from the starting angles rather than snapping to zero.
+        yaw = transform.eulerAngles.y;
+        pitch = transform.eulerAngles.x;
     }
 
     void Update()

@@ -280,16 +280,16 @@ public class SensorHandler_new : IDisposable
     /// <param name="deviceName">Device name</param>
     public void ConnectDevice(string deviceName)
     {
-        // Enqueues under the lock, then starts a worker only if none is alive.
+        // Enqueues and starts a worker, if none is running, under the lock the worker ends under.
         lock (locker_connectdevice)
         {
             devicesWaitingForConnect.Enqueue(deviceName);
-        }
 
-        if (_connectThread == null || _connectThread.IsAlive == false)
-        {
-            _connectThread = new Thread(ConnectQueuedDevices);
-            _connectThread.Start();
+            if (_connectThread == null || _connectThread.IsAlive == false)
+            {
+                _connectThread = new Thread(ConnectQueuedDevices);
+                _connectThread.Start();
+            }
         }
     }
 
@@ -302,17 +302,29 @@ public class SensorHandler_new : IDisposable
         // Runs until the queue is empty. A failed connect is queued again, so a device that never
         // connects keeps this thread retrying. The name must already have an id and a
         // DeviceInfoData entry, both added via CheckSupportDevice, or the lookups below throw.
-        while (devicesWaitingForConnect.Count != 0)
+        while (true)
         {
             string deviceName;
 
             lock(locker_connectdevice)
             {
+                // Ending under the lock lets a device queued meanwhile start a new worker.
+                if (devicesWaitingForConnect.Count == 0)
+                {
+                    _connectThread = null;
+                    return;
+                }
                 deviceName = devicesWaitingForConnect.Dequeue();
             }
 
+            bool isConnected;
+            lock (locker_connected)
+            {
+                isConnected = ConnectedList.Contains(deviceName);
+            }
+
             // Names already connected are dropped without a connect attempt.
-            if (ConnectedList.Contains(deviceName) == false)
+            if (isConnected == false)
             {
                 string deviceId = DeviceIdByName[deviceName];
                 DeviceInfoById[deviceId].SetStatus(ConnectStatus.connecting);
@@ -335,10 +347,6 @@ public class SensorHandler_new : IDisposable
 
 
         }
-
-        _connectThread.Abort();
-        _connectThread = null;
-
     }
 
     /// <summary>
@@ -348,20 +356,23 @@ public class SensorHandler_new : IDisposable
     {
         // Sends the command only to names with a known id. All known devices are then marked
         // disconnected and the list is cleared locally, without waiting for disconnect callbacks.
-        foreach (string deviceName in ConnectedList)
+        lock (locker_connected)
         {
-            if (DeviceIdByName.ContainsKey(deviceName))
+            foreach (string deviceName in ConnectedList)
             {
-                PowerOff(deviceName);
+                if (DeviceIdByName.ContainsKey(deviceName))
+                {
+                    PowerOff(deviceName);
+                }
             }
-        }
 
-        foreach (var item in DeviceInfoById)
-        {
-            item.Value.SetStatus(ConnectStatus.disconnect);
-        }
+            foreach (var item in DeviceInfoById)
+            {
+                item.Value.SetStatus(ConnectStatus.disconnect);
+            }
 
-        ConnectedList.Clear();
+            ConnectedList.Clear();
+        }
     }
 
     /// <summary>
@@ -423,7 +434,10 @@ public class SensorHandler_new : IDisposable
     {
         // Clean All Objects
         bleAccesor.SelfFinalize();
-        ConnectedList.Clear();
+        lock (locker_connected)
+        {
+            ConnectedList.Clear();
+        }
         devicesWaitingForConnect.Clear();
 
         if (_connectThread != null)
@@ -456,7 +470,7 @@ public class SensorHandler_new : IDisposable
     #region Device state callback
     /// <summary>
     /// Requires id and info entries for the name. OnDeviceConnected fires only when the name is
-    /// newly added. The battery thread starts if none is alive.
+    /// newly added. The battery thread starts if none is running, under the lock it ends under.
     /// </summary>
     private void SetOnConnected(string deviceName)
     {
@@ -464,17 +478,19 @@ public class SensorHandler_new : IDisposable
         string deviceId = DeviceIdByName[deviceName];
         DeviceInfoById[deviceId].SetStatus(ConnectStatus.connected);
 
-
-        if (ConnectedList.Contains(deviceName) == false)
+        lock (locker_connected)
         {
-            ConnectedList.Add(deviceName);
-            OnDeviceConnected?.Invoke(deviceName);
-        }
+            if (ConnectedList.Contains(deviceName) == false)
+            {
+                ConnectedList.Add(deviceName);
+                OnDeviceConnected?.Invoke(deviceName);
+            }
 
-        if (_readingBatteryThread == null || _readingBatteryThread.IsAlive == false)
-        {
-            _readingBatteryThread = new Thread(SentReadBatteryCommandLoop);
-            _readingBatteryThread.Start();
+            if (_readingBatteryThread == null || _readingBatteryThread.IsAlive == false)
+            {
+                _readingBatteryThread = new Thread(SentReadBatteryCommandLoop);
+                _readingBatteryThread.Start();
+            }
         }
     }
 
@@ -486,7 +502,10 @@ public class SensorHandler_new : IDisposable
         // Clears the battery reading so a stale value is not shown after disconnect.
         DeviceInfoById[deviceId].SetPower(0);
 
-        ConnectedList.Remove(deviceName);
+        lock (locker_connected)
+        {
+            ConnectedList.Remove(deviceName);
+        }
         OnDeviceDisconnected?.Invoke(deviceName);
     }
     #endregion
@@ -515,11 +534,20 @@ public class SensorHandler_new : IDisposable
     private void SentReadBatteryCommandLoop()
     {
         // Stops once no device is connected. A later connect starts a new loop.
-        while (ConnectedList.Count > 0)
+        while (true)
         {
             // Iterates a copy, so connects and disconnects during the writes cannot break the
-            // enumeration.
-            List<string> connectedList = new List<string>(ConnectedList);
+            // enumeration. The loop ends under the lock that a connect starts a new one under.
+            List<string> connectedList;
+            lock (locker_connected)
+            {
+                if (ConnectedList.Count == 0)
+                {
+                    _readingBatteryThread = null;
+                    return;
+                }
+                connectedList = new List<string>(ConnectedList);
+            }
             foreach(var devicename in connectedList)
             {
                 SentReadBatteryCommand(devicename);
@@ -528,9 +556,6 @@ public class SensorHandler_new : IDisposable
             // One battery request per connected device each second.
             Thread.Sleep(1000);
         }
-
-        _readingBatteryThread.Abort();
-        _readingBatteryThread = null;
     }
 
     private void SentReadBatteryCommand(string deviceName)

@@ -45,7 +45,8 @@ public sealed class App : IDisposable
     {
         File.Delete(UserConfigFile);
         if (userConfig != null) File.WriteAllText(UserConfigFile, userConfig);
-        File.WriteAllText(CustomBodySizeFile, customBodySizes);
+        if (customBodySizes == null) File.Delete(CustomBodySizeFile);
+        else File.WriteAllText(CustomBodySizeFile, customBodySizes);
         Center = Scene.Load();
         View = GameObject.Find("view").GetComponent<MainView>();
         Frames(2);

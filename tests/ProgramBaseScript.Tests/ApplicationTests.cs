@@ -73,6 +73,11 @@ public class ApplicationTests
             Assert.True(app.RunUntil(() => Mathf.Abs(animator.GetBoneTransform(HumanBodyBones.UpperChest).eulerAngles.y - 270f) < 1f));
             Assert.True(Mathf.Abs(animator.GetBoneTransform(HumanBodyBones.LeftUpperArm).eulerAngles.x - 90f) < 1f);
             Assert.Equal(Vector3.zero.ToString(), animator.GetBoneTransform(HumanBodyBones.Head).eulerAngles.ToString());
+
+            app.Center.gameObject.SetActive(false);
+            animator.GetBoneTransform(HumanBodyBones.UpperChest).rotation = Quaternion.identity;
+            app.Frames(2);
+            Assert.Equal(Vector3.zero.ToString(), animator.GetBoneTransform(HumanBodyBones.UpperChest).eulerAngles.ToString());
         }
     }
 
@@ -176,8 +181,9 @@ public class ApplicationTests
     public void A10_ExpandOpensTheDetailsViewAndDoneGoesBack()
     {
         App.UseDevices();
-        using (var app = new App())
+        using (var app = new App(customBodySizes: null))
         {
+            Assert.StartsWith("Female150:", app.View.UIView.SidePanelView.BodySizeInfoView.Text.text);
             app.Click("ExpandButton");
             Assert.False(app.View.UIView.gameObject.activeSelf);
             Assert.True(app.RunUntil(() => app.View.DetailsView.gameObject.activeSelf));

@@ -18,6 +18,13 @@ public class ScriptTests
 
     static T Add<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
 
+    class PointerRaycaster : UnityEngine.EventSystems.BaseRaycaster
+    {
+        public GameObject Under;
+        public override void Raycast(UnityEngine.EventSystems.PointerEventData eventData, List<UnityEngine.EventSystems.RaycastResult> results) =>
+            results.Add(new UnityEngine.EventSystems.RaycastResult { gameObject = Under });
+    }
+
     [Fact]
     public void RotationDataParser_DropsSmallBackwardStepsButTakesAWrapAround()
     {
@@ -67,6 +74,11 @@ public class ScriptTests
     {
         var man = Add<CameraMan>();
         man.Camera = man.gameObject.AddComponent<Camera>();
+        var pointer = man.gameObject.AddComponent<PointerRaycaster>();
+        pointer.Under = new GameObject("CastingArea");
+        Set(man, "raycaster", pointer);
+        Set(man, "castingArea", pointer.Under);
+        man.transform.eulerAngles = new Vector3(10, 0, 0);
         man.OpenUpdate(true);
 
         Input.mousePosition = new Vector3(100, 0, 0);
@@ -81,7 +93,7 @@ public class ScriptTests
         Input.SetAxis("Mouse X", 5);
         Input.SetAxis("Mouse Y", -5);
         Player.Frame(0.1f);
-        Assert.Equal(new Vector3(10, 10, 0).ToString(), man.transform.eulerAngles.ToString());
+        Assert.Equal(new Vector3(20, 10, 0).ToString(), man.transform.eulerAngles.ToString());
         Input.SetMouseButton(1, false);
         Input.SetAxis("Mouse X", 0);
         Input.SetAxis("Mouse Y", 0);
@@ -91,6 +103,10 @@ public class ScriptTests
         Assert.Equal(10f, man.Camera.fieldOfView);
         Input.SetAxis("Mouse ScrollWheel", -1);
         for (int i = 0; i < 20; i++) Player.Frame(0.1f);
+        Assert.Equal(90f, man.Camera.fieldOfView);
+        pointer.Under = new GameObject("Panel");
+        Input.SetAxis("Mouse ScrollWheel", 1);
+        Player.Frame(0.1f);
         Assert.Equal(90f, man.Camera.fieldOfView);
         Input.SetAxis("Mouse ScrollWheel", 0);
         UnityEngine.Object.Destroy(man.gameObject);
@@ -104,6 +120,7 @@ public class ScriptTests
         var zoom = Add<ZoomCamera>();
         var spin = Add<Rotate>();
         zoom.gameObject.AddComponent<Camera>().fieldOfView = 12;
+        rotate.transform.eulerAngles = new Vector3(0, 30, 0);
 
         Input.mousePosition = new Vector3(0, 100, 0);
         Input.SetMouseButton(0, true);
@@ -119,7 +136,7 @@ public class ScriptTests
         Input.SetAxis("Mouse ScrollWheel", 0);
 
         Assert.Equal(new Vector3(0, 5, 0).ToString(), move.transform.position.ToString());
-        Assert.Equal(40f, rotate.transform.eulerAngles.y, 3);
+        Assert.Equal(70f, rotate.transform.eulerAngles.y, 3);
         Assert.Equal(7f, Camera.main.fieldOfView);
         Assert.Equal(100f, spin.transform.eulerAngles.y, 3);
         foreach (var script in new Component[] { move, rotate, zoom, spin }) UnityEngine.Object.Destroy(script.gameObject);
