@@ -45,7 +45,7 @@ namespace Windows.Devices.Bluetooth
         /// <summary>A device that never turns connectable is unreachable.</summary>
         public Task<GattDeviceServicesResult> GetGattServicesAsync(BluetoothCacheMode cacheMode)
         {
-            if (!_entry.Connectable && _entry.ConnectableAfterMs <= 0)
+            if (_entry.Connectable != true && _entry.ConnectableAfterMs <= 0)
                 return Task.FromResult(new GattDeviceServicesResult(GattCommunicationStatus.Unreachable, new GattDeviceService[0]));
             ConnectionStatus = BluetoothConnectionStatus.Connected;
             return Task.FromResult(new GattDeviceServicesResult(GattCommunicationStatus.Success, _services));

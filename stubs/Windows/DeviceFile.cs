@@ -28,7 +28,8 @@ namespace Windows.Devices
     {
         public string Id { get; set; }
         public string Name { get; set; }
-        public bool Connectable { get; set; }
+        /// <summary>null: the device reports no value.</summary>
+        public bool? Connectable { get; set; }
         /// <summary>After this many ms of scanning the device turns connectable (0: never).</summary>
         public int ConnectableAfterMs { get; set; }
         /// <summary>After this many ms of scanning the device leaves (0: never).</summary>

@@ -1,5 +1,5 @@
 // Stand-in for Windows.Devices.Enumeration: a watcher that reports the device file's devices,
-// with IsConnectable as a bool property.
+// with IsConnectable as a bool property (null when the device reports no value).
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Windows.Devices;

@@ -34,7 +34,7 @@ namespace Nortefen.Tests
         public void Z2_StartScanReportsNamedConnectableDevicesAndTheirChanges()
         {
             using var host = new ZBleHost("[" + Sensor("s1", "Gardetia-01") + "," + Sensor("s2", "") + "," +
-                Sensor("s3", "Gardetia-03", "\"connectableAfterMs\":300,") + "," +
+                Sensor("s3", "Gardetia-03", "\"connectable\":null,\"connectableAfterMs\":300,") + "," +
                 Sensor("s4", "Kapture-04", "\"leavesAfterMs\":600,") + "]");
             host.Send(new CommandBuilder().AddactionType("startscan"));
             Assert.Equal(("founded", "s1", "Gardetia-01"), Tuple(host.Next()));
@@ -91,6 +91,7 @@ namespace Nortefen.Tests
             using var host = new ZBleHost("[" + Sensor("s1", "Gardetia-01") + "]");
             host.Send(Connect("s1"));
             Assert.Equal("connected", host.Next().actionType);
+            host.Send(new CommandBuilder().AddactionType("writedata").AddDeviceId("s1").AddData(new byte[] { 0x0d, 0x00 }));
             host.Send(new CommandBuilder().AddactionType("writedata").AddDeviceId("s1")
                 .AddCharIds(new[] { ControlPoint, Rotation }).AddData(new byte[] { 0x0d, 0x00 }));
             Assert.True(host.WaitForStderr("write s1 " + ControlPoint + " 0d00"));

@@ -152,6 +152,12 @@ namespace Nortefen
             break;
           }
         }
+        // Services not selected are released, so their handles do not keep the device connected.
+        foreach (GattDeviceService gattDeviceService in gattDeviceServicesResult.Services)
+        {
+          if (gattDeviceService != DevService)
+            gattDeviceService.Dispose();
+        }
         if (!is_service_valid)
         {
           return false;

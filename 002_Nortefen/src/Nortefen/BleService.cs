@@ -18,21 +18,24 @@ namespace Nortefen
 
         /// <summary>
         /// Per device id, this is true while a connect attempt is running; repeated Connect calls
-        /// for that id return at once.
+        /// for that id return at once. The connect tasks clear it, so it is used under its lock.
         /// </summary>
         private Dictionary<string, bool> _connectingDeviceDict = new Dictionary<string, bool>(8);
 
         public void Connect(string deviceId, string serviceId, string[] characteristicId)
         {
-            if(!_connectingDeviceDict.ContainsKey(deviceId))
+            lock (_connectingDeviceDict)
             {
-                _connectingDeviceDict.Add(deviceId, false);
+                if(!_connectingDeviceDict.ContainsKey(deviceId))
+                {
+                    _connectingDeviceDict.Add(deviceId, false);
+                }
+                if (_connectingDeviceDict[deviceId])
+                {
+                    return;
+                }
+                _connectingDeviceDict[deviceId] = true;
             }
-            if (_connectingDeviceDict[deviceId])
-            {
-                return;
-            }
-            _connectingDeviceDict[deviceId] = true;
             if (bleDevicesById == null)
             {
                 bleDevicesById = new Dictionary<string, BleDevice>();
@@ -48,21 +51,29 @@ namespace Nortefen
                 }
                 // The flag is cleared whether or not the connect succeeded, so a failed attempt
                 // can be retried.
-                _connectingDeviceDict[myDev.DeviceId] = false;
+                lock (_connectingDeviceDict)
+                {
+                    _connectingDeviceDict[myDev.DeviceId] = false;
+                }
             });
         }
 
 
         public void Write(string deviceId, string characteristicId, byte[] buf)
         {
-            if (bleDevicesById != null && bleDevicesById.ContainsKey(deviceId))
+            // Connect tasks store devices from other threads, so the dictionary is read under the
+            // same lock.
+            lock (this)
             {
-                BleDevice device = bleDevicesById[deviceId];
-                // The write runs in the background, and its outcome is not reported to the caller.
-                Task.Factory.StartNew(async () =>
+                if (bleDevicesById != null && bleDevicesById.ContainsKey(deviceId))
                 {
-                    await device.WriteValue(characteristicId, buf, true);
-                });
+                    BleDevice device = bleDevicesById[deviceId];
+                    // The write runs in the background, and its outcome is not reported to the caller.
+                    Task.Factory.StartNew(async () =>
+                    {
+                        await device.WriteValue(characteristicId, buf, true);
+                    });
+                }
             }
         }
 
@@ -88,20 +99,24 @@ namespace Nortefen
         /// </summary>
         private void RegisteredDeviceEvents(BleDevice myDev, string deviceId)
         {
-            if (bleDevicesById.ContainsKey(deviceId))
+            // Devices that finish connecting at once swap and store under one lock.
+            lock (this)
             {
-                BleDevice dev = bleDevicesById[deviceId];
-                dev?.UnRegisterListener();
-            }
-            myDev.RegisterListener(this.OnConnectionStatusChanged, Event_CharacteristicChanged);
+                if (bleDevicesById.ContainsKey(deviceId))
+                {
+                    BleDevice dev = bleDevicesById[deviceId];
+                    dev?.UnRegisterListener();
+                }
+                myDev.RegisterListener(this.OnConnectionStatusChanged, Event_CharacteristicChanged);
 
-            if (bleDevicesById.ContainsKey(deviceId))
-            {
-                bleDevicesById[deviceId] = myDev;
-            }
-            else
-            {
-                bleDevicesById.Add(deviceId, myDev);
+                if (bleDevicesById.ContainsKey(deviceId))
+                {
+                    bleDevicesById[deviceId] = myDev;
+                }
+                else
+                {
+                    bleDevicesById.Add(deviceId, myDev);
+                }
             }
 
             Event_DeviceConnected?.Invoke(deviceId);
@@ -144,7 +159,8 @@ namespace Nortefen
         private static string REQUEST_CONNECTABLE = "System.Devices.Aep.Bluetooth.Le.IsConnectable";
         public Windows.Devices.Enumeration.DeviceWatcherStatus Status
         {
-            get { return deviceWatcher.Status; }
+            // Before the first scan there is no watcher; its status would be Created.
+            get { return deviceWatcher?.Status ?? Windows.Devices.Enumeration.DeviceWatcherStatus.Created; }
         }
 
 
@@ -203,8 +219,8 @@ namespace Nortefen
                         // Non-connectable devices are listed too, so a later update that makes
                         // them connectable can still raise Found.
                         FoundedDevices.Add(deviceInfo);
-                        // The unboxing cast requires the property to be present as a bool.
-                        bool connectable = (bool)deviceInfo.Properties[REQUEST_CONNECTABLE];
+                        // A device that reports no value (null) counts as not connectable.
+                        bool connectable = (bool?)deviceInfo.Properties[REQUEST_CONNECTABLE] == true;
                         if (connectable)
                         {
                             Event_DevieceFounded?.Invoke(deviceInfo.Id, deviceInfo.Name);
@@ -228,9 +244,9 @@ namespace Nortefen
                         if (deviceInfo.Id.GetHashCode() == deviceHashCode)
                         {
                             // Update the updated device.
-                            bool was = (bool)deviceInfo.Properties[REQUEST_CONNECTABLE];
+                            bool was = (bool?)deviceInfo.Properties[REQUEST_CONNECTABLE] == true;
                             deviceInfo.Update(deviceInfoUpdate);
-                            bool now = (bool)deviceInfo.Properties[REQUEST_CONNECTABLE];
+                            bool now = (bool?)deviceInfo.Properties[REQUEST_CONNECTABLE] == true;
                             // Found is raised only when a device changes from not connectable to
                             // connectable.
                             if (now && now != was)

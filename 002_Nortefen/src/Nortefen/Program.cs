@@ -1,3 +1,4 @@
+using System;
 using System.IO.Pipes;
 using System.Text.Json;
 
@@ -55,10 +56,17 @@ namespace Nortefen
             {
                 var message = _pipeClient_read.ReadMessage();
                 // Empty reads are skipped rather than parsed, since deserializing an empty string
-                // throws.
+                // throws. A malformed command is dropped, and the next one is read.
                 if (!string.IsNullOrEmpty(message))
                 {
-                    _commandHelper.RecievedMsgParse(message);
+                    try
+                    {
+                        _commandHelper.RecievedMsgParse(message);
+                    }
+                    catch (Exception e) when (e is JsonException || e is FormatException || e is ArgumentException
+                                              || e is NullReferenceException || e is IndexOutOfRangeException)
+                    {
+                    }
                 }
             }
         }
