@@ -21,7 +21,7 @@ namespace Nortefen.Tests
             new CommandBuilder().AddactionType("connect").AddDeviceId(id).AddServiceId(Service).AddCharIds(new[] { ControlPoint, Rotation });
 
         [Fact]
-        public void Z1_PipesCarryUtf16MessagesBothWays()
+        public void PipesCarryUtf16MessagesBothWays()
         {
             using var host = new ZBleHost("[" + Sensor("s1", "Gardetia-ü1") + "]");
             host.Send(new CommandBuilder().AddactionType("startscan"));
@@ -31,7 +31,7 @@ namespace Nortefen.Tests
         }
 
         [Fact]
-        public void Z2_StartScanReportsNamedConnectableDevicesAndTheirChanges()
+        public void StartScanReportsNamedConnectableDevicesAndTheirChanges()
         {
             using var host = new ZBleHost("[" + Sensor("s1", "Gardetia-01") + "," + Sensor("s2", "") + "," +
                 Sensor("s3", "Gardetia-03", "\"connectable\":null,\"connectableAfterMs\":300,") + "," +
@@ -49,7 +49,7 @@ namespace Nortefen.Tests
         }
 
         [Fact]
-        public void Z3_StopScanStopsTheWatcherAndIsHarmlessFirst()
+        public void StopScanStopsTheWatcherAndIsHarmlessFirst()
         {
             using var host = new ZBleHost("[" + Sensor("s1", "Gardetia-01", "\"connectableAfterMs\":300,") + "]");
             host.Send(new CommandBuilder().AddactionType("stopscan"));
@@ -60,7 +60,7 @@ namespace Nortefen.Tests
         }
 
         [Fact]
-        public void Z4_ConnectSubscribesAndAnswersConnected_UnknownDeviceGetsNoAnswer()
+        public void ConnectSubscribesAndAnswersConnected_UnknownDeviceGetsNoAnswer()
         {
             using var host = new ZBleHost("[" + Sensor("s1", "Gardetia-01") + "]");
             host.Send(Connect("nobody"));
@@ -73,7 +73,7 @@ namespace Nortefen.Tests
         }
 
         [Fact]
-        public void Z5_NotificationsComeBackAsRegisteredWithBase64Data()
+        public void NotificationsComeBackAsRegisteredWithBase64Data()
         {
             using var host = new ZBleHost("[" + Sensor("s1", "Gardetia-01",
                 "\"notifications\":[{\"characteristic\":\"" + ControlPoint + "\",\"hex\":\"0d4b\"}],") + "]");
@@ -86,7 +86,7 @@ namespace Nortefen.Tests
         }
 
         [Fact]
-        public void Z6_WriteDataWritesToTheFirstCharacteristic()
+        public void WriteDataWritesToTheFirstCharacteristic()
         {
             using var host = new ZBleHost("[" + Sensor("s1", "Gardetia-01") + "]");
             host.Send(Connect("s1"));
@@ -98,7 +98,7 @@ namespace Nortefen.Tests
         }
 
         [Fact]
-        public void Z7_ADroppedLinkIsReportedDisconnected()
+        public void ADroppedLinkIsReportedDisconnected()
         {
             using var host = new ZBleHost("[" + Sensor("s1", "Gardetia-01",
                 "\"dropsAfterLast\":true,\"notifications\":[{\"characteristic\":\"" + Rotation + "\",\"hex\":\"00\"}],") + "]");

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The application's jobs, driven through ControllerCenter as the host starts it.
+/// The application's features, driven through ControllerCenter as the host starts it.
 /// </summary>
 public class ApplicationTests
 {
@@ -22,7 +22,7 @@ public class ApplicationTests
         app.View.DetailsView.DevicesListView.transform.Find(name)?.GetComponent<DeviceItemView>().CurrentStatus == DeviceItemView.Status.Connected;
 
     [Fact]
-    public void A1_StartShowsDefaultBodySizeLoadsPresetsAppliesSavedConfigAndWaitsForPairing()
+    public void StartShowsDefaultBodySizeLoadsPresetsAppliesSavedConfigAndWaitsForPairing()
     {
         App.UseDevices();
         using (var app = new App(Paired, "[{\"name\":\"Mine\",\"isCustomize\":true,\"head\":20}]"))
@@ -36,7 +36,7 @@ public class ApplicationTests
     }
 
     [Fact]
-    public void A2_A3_DetailsViewScansListsSupportedDevicesAndAutoConnectsThem()
+    public void DetailsViewScansListsSupportedDevicesAndAutoConnectsThem()
     {
         App.UseDevices(Gardetia(), Polar);
         using (var app = new App(Paired))
@@ -54,7 +54,7 @@ public class ApplicationTests
     }
 
     [Fact]
-    public void A4_A5_BulbsBatteryAndBonesFollowThePairedSensors()
+    public void BulbsBatteryAndBonesFollowThePairedSensors()
     {
         App.UseDevices(Gardetia(), Kapture());
         using (var app = new App(Paired))
@@ -82,7 +82,7 @@ public class ApplicationTests
     }
 
     [Fact]
-    public void A6_CalibrationRunsLPoseCountdownTPoseThenCalibrated()
+    public void CalibrationRunsLPoseCountdownTPoseThenCalibrated()
     {
         App.UseDevices(Gardetia());
         using (var app = new App(Paired))
@@ -113,7 +113,7 @@ public class ApplicationTests
     }
 
     [Fact]
-    public void A7_ADroppedDeviceLeavesTheListAndWithNoneLeftPairingIsAwaited()
+    public void ADroppedDeviceLeavesTheListAndWithNoneLeftPairingIsAwaited()
     {
         App.UseDevices(Gardetia(drops: true));
         using (var app = new App(Paired))
@@ -128,7 +128,7 @@ public class ApplicationTests
     }
 
     [Fact]
-    public void A8_BodySizePresetsSelectAddRenameDeleteSaveAndUpdateTheSidePanel()
+    public void BodySizePresetsSelectAddRenameDeleteSaveAndUpdateTheSidePanel()
     {
         App.UseDevices();
         using (var app = new App())
@@ -165,7 +165,7 @@ public class ApplicationTests
     }
 
     [Fact]
-    public void A9_QuittingSavesTheUserConfig()
+    public void QuittingSavesTheUserConfig()
     {
         App.UseDevices();
         var app = new App(Paired);
@@ -178,7 +178,7 @@ public class ApplicationTests
     }
 
     [Fact]
-    public void A10_ExpandOpensTheDetailsViewAndDoneGoesBack()
+    public void ExpandOpensTheDetailsViewAndDoneGoesBack()
     {
         App.UseDevices();
         using (var app = new App(customBodySizes: null))

@@ -70,7 +70,7 @@ public class SensorLinkTests
     }
 
     [Fact]
-    public void A4_BatteryRequestsGoOutEachSecondAndTheReadingIsKept()
+    public void BatteryRequestsGoOutEachSecondAndTheReadingIsKept()
     {
         using (var link = new Link())
         {
@@ -80,7 +80,7 @@ public class SensorLinkTests
     }
 
     [Fact]
-    public void A11_PowerOffSendsThePowerOffCommand()
+    public void PowerOffSendsThePowerOffCommand()
     {
         using (var link = new Link())
         {
@@ -92,7 +92,7 @@ public class SensorLinkTests
     }
 
     [Fact]
-    public void A12_RawPacketsAreQueuedPerDevice()
+    public void RawPacketsAreQueuedPerDevice()
     {
         using (var link = new Link())
         {
@@ -103,7 +103,7 @@ public class SensorLinkTests
     }
 
     [Fact]
-    public void A17_DisposeEndsZBle_AndZBleUtilityLaunchesAndKillsIt()
+    public void DisposeEndsZBle_AndZBleUtilityLaunchesAndKillsIt()
     {
         var link = new Link();
         link.Dispose();
@@ -117,7 +117,7 @@ public class SensorLinkTests
     }
 
     [Fact]
-    public void A17_WithoutZBleTheErrorNamesItsPathAndCommandsFailAtOnce()
+    public void WithoutZBleTheErrorNamesItsPathAndCommandsFailAtOnce()
     {
         string folder = Path.Combine(Application.dataPath, "ZBletool"), error = null;
         Application.LogCallback log = (condition, stack, type) => error = error ?? condition;
@@ -142,7 +142,7 @@ public class SensorLinkTests
     }
 
     [Fact]
-    public void A17_AfterZBleHasGoneCommandsFailInsteadOfThrowing()
+    public void AfterZBleHasGoneCommandsFailInsteadOfThrowing()
     {
         using (var link = new Link())
         {
