@@ -96,7 +96,7 @@ public class CameraMan : MonoBehaviour
             {
                 currentStatus = CameraStatus.rotation;
             }
-            else if (Input.GetAxis("Mouse ScrollWheel") != 0)
+            else if (Input.GetAxis(_scrollWheel) != 0)
             {
                 currentStatus = CameraStatus.zoom;
             }
@@ -135,14 +135,14 @@ public class CameraMan : MonoBehaviour
     {
         // Each frame with scroll changes the FOV by 5 degrees, whatever the wheel magnitude. From
         // 60, scrolling in reaches 10 after 10 frames.
-        if (Input.GetAxis("Mouse ScrollWheel") > 0 )
+        if (Input.GetAxis(_scrollWheel) > 0 )
         {
             if (Camera.fieldOfView > 10)
                 Camera.fieldOfView -= 5;
             else
                 return;
         }
-        else if (Input.GetAxis("Mouse ScrollWheel") < 0 )
+        else if (Input.GetAxis(_scrollWheel) < 0 )
         {
             if (Camera.fieldOfView < 90)
                 Camera.fieldOfView += 5;

@@ -195,7 +195,7 @@ public class ControllerCenter : MonoBehaviour
     { 
         return new UserConfig
         {
-            showTips = (PlayerPrefs.GetInt("showTips") > 0) ? true : false,
+            showTips = PlayerPrefs.GetInt(PlayerPrefProperty.SHOWTIPS_INT) > 0,
             deviceSegmentPair = GenerateSavingDeviceSegmentPair()
         };
     }
@@ -205,7 +205,7 @@ public class ControllerCenter : MonoBehaviour
         if (config != null)
         {
             // Tip panel
-            PlayerPrefs.SetInt("showTips", config.showTips ? 1 : 0);
+            PlayerPrefs.SetInt(PlayerPrefProperty.SHOWTIPS_INT, config.showTips ? 1 : 0);
             
             // Deveice name on each body part
             if (config.deviceSegmentPair != null)
@@ -220,7 +220,7 @@ public class ControllerCenter : MonoBehaviour
         else
         {
             // With no saved config, tips default to shown.
-            PlayerPrefs.SetInt("showTips", 1); // Set to default: Show the tips 
+            PlayerPrefs.SetInt(PlayerPrefProperty.SHOWTIPS_INT, 1); // Set to default: Show the tips 
         }
     }
     

@@ -554,7 +554,7 @@ public class SensorHandler_new : IDisposable
             }
 
             // One battery request per connected device each second.
-            Thread.Sleep(1000);
+            Thread.Sleep(BATTERY_REQUEST_INTERVAL);
         }
     }
 
