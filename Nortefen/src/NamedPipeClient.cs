@@ -112,7 +112,7 @@ public class NamedPipeClient
             // The prefix holds at most 65535, so longer payloads are cut to that many bytes.
             if (len > UInt16.MaxValue)
             {
-                len = (int)UInt16.MaxValue;
+                len = UInt16.MaxValue;
             }
             ioStream.WriteByte((byte)(len / 256));
             ioStream.WriteByte((byte)(len & 255));

@@ -109,7 +109,7 @@ public class CalibrationController : IController
         {
             // Rounded to two decimals, e.g. 1.3 s of 2.5 s shows 0.52; the last frame may pass 1.0
             // slightly before the loop ends.
-            view.ProgressBar.Percentage = (float)Math.Round((double)(currentTime / maxTime) , 2);
+            view.ProgressBar.Percentage = (float)Math.Round(currentTime / maxTime, 2);
             currentTime += Time.deltaTime;
             yield return null;
         }

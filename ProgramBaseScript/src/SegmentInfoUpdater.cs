@@ -157,11 +157,8 @@ public class SegmentInfoUpdater
             var quaternion = RawRotationBySegment[segment];
 
             swing_twist_decomposition(quaternion, Vector3.up,out var swing, out var twist);
-            quaternion = twist;
-            // The Inverse(identity) factor changes nothing. The result rotates each segment's
-            // current heading onto frontQuaternion.
-            var front_quaternion = frontQuaternion * Quaternion.Inverse(Quaternion.identity) * Quaternion.Inverse(quaternion);
-            FrontTransformBySegment[segment] = front_quaternion;
+            // The result rotates each segment's current heading onto frontQuaternion.
+            FrontTransformBySegment[segment] = frontQuaternion * Quaternion.Inverse(twist);
         }
     }
 
@@ -177,8 +174,7 @@ public class SegmentInfoUpdater
             var segment = (BodySegment)i;
             var raw = RawRotationBySegment[segment];
 
-            var quaternion_front_y = Q_Conjugate(Quaternion.Inverse(FrontTransformBySegment[segment] * raw) * frontQuaternion);
-            CalibrationBySegment[segment] = quaternion_front_y;
+            CalibrationBySegment[segment] = Q_Conjugate(Quaternion.Inverse(FrontTransformBySegment[segment] * raw) * frontQuaternion);
         }
     }
     /// <summary>
@@ -192,8 +188,7 @@ public class SegmentInfoUpdater
             var segment = (BodySegment)i;
             var raw = RawRotationBySegment[segment];
 
-            var quaternion_front_y = Q_Conjugate(Quaternion.Inverse(FrontTransformBySegment[segment] * raw) * frontQuaternion);
-            CalibrationBySegment[segment] = quaternion_front_y;
+            CalibrationBySegment[segment] = Q_Conjugate(Quaternion.Inverse(FrontTransformBySegment[segment] * raw) * frontQuaternion);
         }
     }
     private Quaternion Q_Conjugate(Quaternion q)

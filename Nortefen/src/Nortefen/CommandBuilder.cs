@@ -70,8 +70,7 @@ namespace Nortefen
       // Fields never set are left out of the JSON instead of written as null, e.g. only actionType
       // and deviceId set gives a two-key object.
       options.IgnoreNullValues = true;
-      string output = JsonSerializer.Serialize(obj, options);
-      return output;
+      return JsonSerializer.Serialize(obj, options);
     }
   }
 }

@@ -23,13 +23,13 @@ namespace Bluetooth
                 // Bytes 0 and 1 are not read here. Each raw value is a signed 16-bit count in
                 // platform byte order; accel divides by 8192 counts per g, so 8192 reads as 1.0
                 // and -16384 as -2.0.
-                data.accelX = (double) Convert.ToInt16(BitConverter.ToInt16(package.buf, 2)) / 8192.0;
-                data.accelY = (double) Convert.ToInt16(BitConverter.ToInt16(package.buf, 4)) / 8192.0;
-                data.accelZ = (double) Convert.ToInt16(BitConverter.ToInt16(package.buf, 6)) / 8192.0;
+                data.accelX = BitConverter.ToInt16(package.buf, 2) / 8192.0;
+                data.accelY = BitConverter.ToInt16(package.buf, 4) / 8192.0;
+                data.accelZ = BitConverter.ToInt16(package.buf, 6) / 8192.0;
                 // Gyro divides by 16.4 counts per degree per second, so 164 reads as 10.0.
-                data.gyroX = (double) Convert.ToInt16(BitConverter.ToInt16(package.buf, 8)) / 16.4;
-                data.gyroY = (double) Convert.ToInt16(BitConverter.ToInt16(package.buf, 10)) / 16.4;
-                data.gyroZ = (double) Convert.ToInt16(BitConverter.ToInt16(package.buf, 12)) / 16.4;
+                data.gyroX = BitConverter.ToInt16(package.buf, 8) / 16.4;
+                data.gyroY = BitConverter.ToInt16(package.buf, 10) / 16.4;
+                data.gyroZ = BitConverter.ToInt16(package.buf, 12) / 16.4;
 
                 string deviceName;
                 if (TryGetDeviceNameByID(package.deviceId, out deviceName))

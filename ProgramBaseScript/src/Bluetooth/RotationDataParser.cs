@@ -41,7 +41,7 @@ namespace Bluetooth
                 Rotation rotation = default(Rotation);
                 // The first two bytes are an unsigned 16-bit timestamp, so it ranges 0 to 65535
                 // and wraps.
-                rotation.timestamp = Convert.ToDouble(BitConverter.ToUInt16(package.buf, 0));
+                rotation.timestamp = BitConverter.ToUInt16(package.buf, 0);
 
                 if (CheckTimestampIsNew(deviceName, rotation.timestamp))
                 {
