@@ -222,7 +222,7 @@ namespace Nortefen
     /// Notify is preferred over Indicate when both are offered; characteristics with none of the
     /// listed properties are skipped but still count as success.
     /// </summary>
-    private async Task<bool> subscribe_my_characteristics(string idx)
+    private async Task<bool> subscribe_my_characteristics(string characteristicId)
     {
       var prop = this.selectedCharacteristic.CharacteristicProperties;
       if (prop.HasFlag(GattCharacteristicProperties.Notify))
@@ -231,7 +231,7 @@ namespace Nortefen
         var status = await this.selectedCharacteristic.WriteClientCharacteristicConfigurationDescriptorAsync(notify);
         if (status == GattCommunicationStatus.Success)
         {
-          AddValueChangedHandler(idx);
+          AddValueChangedHandler(characteristicId);
           return true;
         }
         else
@@ -245,7 +245,7 @@ namespace Nortefen
         var status = await this.selectedCharacteristic.WriteClientCharacteristicConfigurationDescriptorAsync(indicate);
         if (status == GattCommunicationStatus.Success)
         {
-          AddValueChangedHandler(idx);
+          AddValueChangedHandler(characteristicId);
           return true;
         }
         else
@@ -255,20 +255,20 @@ namespace Nortefen
       }
       else if (prop.HasFlag(GattCharacteristicProperties.Read) || prop.HasFlag(GattCharacteristicProperties.Write) || prop.HasFlag(GattCharacteristicProperties.WriteWithoutResponse))
       {
-        AddValueChangedHandler(idx);
+        AddValueChangedHandler(characteristicId);
         return true;
       }
 
       return true;
     }
 
-    public void AddValueChangedHandler(string idx)
+    public void AddValueChangedHandler(string characteristicId)
     {
       // A duplicate id keeps the first characteristic registered.
-      if (!RegisteredCharByCharId.ContainsKey(idx))
+      if (!RegisteredCharByCharId.ContainsKey(characteristicId))
       {
-        RegisteredCharByCharId.Add(idx, selectedCharacteristic);
-        interlockByCharId[idx] = 0;
+        RegisteredCharByCharId.Add(characteristicId, selectedCharacteristic);
+        interlockByCharId[characteristicId] = 0;
       }
     }
 
@@ -279,12 +279,12 @@ namespace Nortefen
     public void OnCharacteristicValueChanged(GattCharacteristic sender, GattValueChangedEventArgs args)
     {
 
-      String str_idx = sender.Uuid.ToString();
+      String characteristicId = sender.Uuid.ToString();
 
       var interlock = 0;
 
       // Changes from characteristics not in the registry are dropped.
-      if (interlockByCharId.TryGetValue(str_idx, out interlock))
+      if (interlockByCharId.TryGetValue(characteristicId, out interlock))
       {
         // The exchange works on the local copy taken by TryGetValue, so it always sees 0 and the
         // dictionary entry stays 0.
@@ -292,7 +292,7 @@ namespace Nortefen
         {
           byte[] data;
           CryptographicBuffer.CopyToByteArray(args.CharacteristicValue, out data);
-          var res = _sendedCmdHelper.RegisteredValueChanged(_deviceId, str_idx, data);
+          var res = _sendedCmdHelper.RegisteredValueChanged(_deviceId, characteristicId, data);
 
           Program.Pipeclient_write.SendMessage(res);
           Interlocked.Exchange(ref interlock, 0);
