@@ -77,7 +77,7 @@ public class ModelsManager : IDisposable
     /// </summary>
     public void InitBodySizeConfigList()
     {
-        BodySizeConfigList = BodySizeConfigs_placeholder.Get();
+        BodySizeConfigList = BodySizeConfigs.Get();
         OnBodySizeConfigChanged?.Invoke();
         OnBodySizeConfigInit?.Invoke();
     }

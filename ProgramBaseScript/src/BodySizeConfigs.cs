@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// of 5. Every entry passes false as its second argument. Each call builds a new list, so callers
 /// may change it freely.
 /// </summary>
-public static class BodySizeConfigs_placeholder {
+public static class BodySizeConfigs {
 	public static List<BodySizeConfig> Get() {
 		List<BodySizeConfig> configs = new List<BodySizeConfig>();
 		configs.Add(new BodySizeConfig("Female150",false,16.82f,8.19f,46.49f,25.86f,25.7f,18.59f,14.5f));
