@@ -70,8 +70,8 @@ public class ApplicationTests
             Assert.True(app.RunUntil(() => app.Bulb(side, BodySegment.body) == Color.green && app.Bulb(side, BodySegment.leftUpperArm) == Color.red));
 
             var animator = app.View.HumanBodyView.animator;
-            Assert.True(app.RunUntil(() => Mathf.Abs(animator.GetBoneTransform(HumanBodyBones.UpperChest).eulerAngles.y - 270f) < 1f));
-            Assert.True(Mathf.Abs(animator.GetBoneTransform(HumanBodyBones.LeftUpperArm).eulerAngles.x - 90f) < 1f);
+            Assert.True(app.RunUntil(() => Mathf.Abs(animator.GetBoneTransform(HumanBodyBones.UpperChest).eulerAngles.y - 270f) < 1f
+                && Mathf.Abs(animator.GetBoneTransform(HumanBodyBones.LeftUpperArm).eulerAngles.x - 90f) < 1f));
             Assert.Equal(Vector3.zero.ToString(), animator.GetBoneTransform(HumanBodyBones.Head).eulerAngles.ToString());
 
             app.Center.gameObject.SetActive(false);
